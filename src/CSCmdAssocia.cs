@@ -10,13 +10,11 @@ using Autodesk.Revit.UI.Events;
 using A = Autodesk.Revit.DB.Architecture;
 using System.Collections;
 using System.Drawing;
-using AV = Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 
 using Revit = Autodesk.Revit;
-using Autodesk.Revit.DB.Analysis;
 
 namespace ReviLink2k11n
 {

@@ -6,7 +6,6 @@ using System.IO;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Diagnostics;
 
 
@@ -91,7 +90,7 @@ namespace ReviLink2k11n
                                                 // eredita il capitolato, allora può esportare tali informazioni.
                                                 if (nType == 0 || (nType == 1 && itCache.Value._InfosE._bEreditaCap))
                                                 {
-                                                    CSMosElemInfo.CSMosCapInfo[] infos = (nType == 0) ? itCache.Value._InfosE._CapList : itCache.Value._InfosT._CapList;
+                                                    List<CSMosElemInfo.CSMosCapInfo> infos = (nType == 0) ? itCache.Value._InfosE._CapList : itCache.Value._InfosT._CapList;
                                                     foreach (CSMosElemInfo.CSMosCapInfo info in infos)
                                                     {
                                                         // References without a guid are not exported.

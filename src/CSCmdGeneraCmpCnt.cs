@@ -129,7 +129,7 @@ namespace ReviLink2k11n
                                             sw.WriteLine((kvp.Value._strNomeFamiglia == null) ? "" : kvp.Value._strNomeFamiglia);
 
                                             //salvo le categorie di riferimento
-                                            CMosElmCatInfos pCatInfos = new CMosElmCatInfos();
+                                            CSMosElmCatInfos pCatInfos = new CSMosElmCatInfos();
                                             pCatInfos.LoadElmListaCategorie(pElem);
                                             pCatInfos.SerializeTo(sw);
 

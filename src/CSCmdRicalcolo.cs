@@ -6,7 +6,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using Bellevia.Mos.ReviServerN;
 
 namespace ReviLink2k11n
 {

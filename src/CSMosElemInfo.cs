@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
@@ -11,7 +10,6 @@ using Autodesk.Revit;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using Bellevia.Mos.ReviServerN;
 
 
 namespace ReviLink2k11n
