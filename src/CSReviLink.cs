@@ -306,6 +306,7 @@ namespace ReviLink2k11n
 				application.ControlledApplication.DocumentOpened -= new EventHandler<DocumentOpenedEventArgs>(OnDocumentOpenedRevilink);
 				application.ControlledApplication.DocumentClosing -= new EventHandler<DocumentClosingEventArgs>(OnDocumentClosingRevilink);
 				application.ControlledApplication.DocumentClosed -= new EventHandler<DocumentClosedEventArgs>(OnDocumentClosedRevilink);
+				application.ControlledApplication.DocumentChanged -= new EventHandler<DocumentChangedEventArgs>(OnDocumentChangedRevilink);
 
 				application.Idling -= new EventHandler<IdlingEventArgs>(RevilinkIdlingEvent);
 				application.ViewActivated -= new EventHandler<ViewActivatedEventArgs>(OnViewActivatedRevilink);
