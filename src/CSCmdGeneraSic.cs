@@ -165,9 +165,9 @@ namespace ReviLink2k11n
 												sw.WriteLine(strNomeT);													//TipoElementoNome
 
 												// Type safety data is written only when the
-												// element's _bEreditaArt flag is set; otherwise the
-												// line is empty but still present.
-												strSicLongE = CppElem.Value._InfosE._bEreditaArt ? CppElem.Value._InfosT.SicsToString() : "";
+												// element inherits safety (_bEreditaSic); otherwise
+												// the line is empty but still present.
+												strSicLongE = CppElem.Value._InfosE._bEreditaSic ? CppElem.Value._InfosT.SicsToString() : "";
 												sw.WriteLine(strSicLongE);												//SicurezzaTipoElm
 											}
 										}

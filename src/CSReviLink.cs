@@ -83,7 +83,7 @@ namespace ReviLink2k11n
 						cDoc.SetRicalcolateElem(doc, elem);
 					}
 				}
-				if (bReset)
+				if (!bReset)
 				{
 					ids = e.GetDeletedElementIds();
 					foreach (ElementId id in ids)
