@@ -29,6 +29,9 @@ namespace ReviLink2k11n.Tests
 
         public Sessione(string modello = Modello)
         {
+            // The default names of the link parameters, whatever an earlier run saved.
+            CSGlobals.SetConfigParam("Descrizione", "Commenti", "Costo");
+            CSCache.InvalidatePNames();
             Host = new RevitHost.Host(_uscita);
             Host.Avvia(Cartella);
             string file = Path.Combine(Path.GetTempPath(), "revilink-" + Guid.NewGuid().ToString("N") + ".txt");
@@ -46,6 +49,8 @@ namespace ReviLink2k11n.Tests
             int inizio = _uscita.GetStringBuilder().Length;
             foreach (string riga in righe)
                 Host.Esegui(riga);
+            if (_errore != null)
+                throw new Exception("nel form", _errore);
             return _uscita.ToString().Substring(inizio).Replace("\r", "");
         }
 
@@ -62,18 +67,37 @@ namespace ReviLink2k11n.Tests
             Environment.SetEnvironmentVariable("REVISERVER_SCELTA", file);
         }
 
-        /// <summary>When a modal form of type T opens, runs the action on it in its own message loop.</summary>
-        public static void AllApertura<T>(Action<T> azione) where T : Form
+        private Exception _errore;
+
+        /// <summary>
+        /// When a modal form of type T (and of that class name, where given) opens, runs the action on it in its own message loop. A failure
+        /// closes the form and is thrown again by the next Esegui.
+        /// </summary>
+        public void AllApertura<T>(Action<T> azione, string tipo = null) where T : Form
         {
             Timer timer = new Timer { Interval = 50 };
+            T visto = null;
             timer.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null)
+                // Not while the form loads or shows itself (their DoEvents run this timer too): only once
+                // it has been seen open on an earlier tick.
+                if (new System.Diagnostics.StackTrace().GetFrames().Any(f => f.GetMethod().Name == "OnLoad" || f.GetMethod().Name == "OnShown"))
+                    return;
+                T form = visto;
+                visto = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (tipo == null || f.GetType().Name == tipo));
+                if (form == null || form != visto)
                     return;
                 timer.Stop();
                 timer.Dispose();
-                azione(form);
+                try
+                {
+                    azione(form);
+                }
+                catch (Exception ex)
+                {
+                    _errore = ex;
+                    form.Close();
+                }
             };
             timer.Start();
         }
