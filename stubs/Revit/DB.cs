@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB
         public int Size { get { return Lista.Count; } }
         public bool IsEmpty { get { return Lista.Count == 0; } }
         public bool Insert(T item) { if (Lista.Contains(item)) return false; Lista.Add(item); return true; }
-        public bool Contains(T item) { return Lista.Contains(item); }
         public IEnumerator GetEnumerator() { return Lista.GetEnumerator(); }
     }
 
@@ -57,9 +56,9 @@ namespace Autodesk.Revit.DB
     public class CategorySet : APISet<Category> { }
     public class BoundarySegmentArrayArray : APISet<object> { }
 
-    public enum BuiltInParameter { INVALID = -1, ELEM_FAMILY_PARAM = -1002002 }
+    public enum BuiltInParameter { ELEM_FAMILY_PARAM = -1002002 }
     public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum ParameterType { Invalid, Text, Integer, Number, Length, Area, Volume, Angle, URL, Material, YesNo, Currency }
+    public enum ParameterType { Invalid, Text, Integer, Number, Length, Area, Volume, URL, Material, YesNo, Currency }
 
     public class Definition
     {

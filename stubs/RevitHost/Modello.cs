@@ -1,7 +1,7 @@
 // Part of the program that plays the host's part (not the host): reads a model from a plain text file.
 // One element a line, fields split by ';':  Class; UNIQUE-ID; Name; key=value; ...
 //   Class      a class of the API stand-in (Wall, WallType, Level, Phase, ...) or Category
-//   Type=UID   the element's type; Level, PhaseCreated, PhaseDemolished, Category, Parent, Family, Host,
+//   Type=UID   the element's type (a family instance's symbol); Level, PhaseCreated, PhaseDemolished, Category, Parent, Family, Host,
 //              Room: references by unique id; Members=UID,UID for a group
 //   Width=0.984, Elevation=..., StructuralType=Beam, Boundary=4 (sides of a room): properties
 //   FamilyName=...                       the family name of a system type
