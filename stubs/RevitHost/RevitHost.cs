@@ -95,12 +95,12 @@ namespace RevitHost
                         Element elem = Trova(parti[1]);
                         Parameter par = elem.Parameters.Cast<Parameter>().First(p => p.Definition.Name == parti[2]);
                         par.Value = Modello.Valore(Documento, par.StorageType, parti.Length > 3 ? parti[3] : "");
-                        Cambiato(new ElementId[0], new[] { elem.Id }, new ElementId[0]);
+                        Cambiato(new[] { elem.Id }, new ElementId[0]);
                         break;
                     case "delete":
                         Element eliminato = Trova(parti[1]);
                         Documento.Elementi.Remove(eliminato);
-                        Cambiato(new ElementId[0], new ElementId[0], new[] { eliminato.Id });
+                        Cambiato(new ElementId[0], new[] { eliminato.Id });
                         break;
                     case "idle":
                         UIApp.OnIdling(App);
@@ -173,13 +173,14 @@ namespace RevitHost
             _uscita.WriteLine("{0}: {1} {2}", nome, res, messaggio);
             // Like the host when a command's transaction ends.
             if (Documento.Modificati.Count > 0)
-                Cambiato(new ElementId[0], Documento.Modificati.Distinct().ToList(), new ElementId[0]);
+                Cambiato(Documento.Modificati.Distinct().ToList(), new ElementId[0]);
         }
 
-        private void Cambiato(ICollection<ElementId> aggiunti, ICollection<ElementId> modificati, ICollection<ElementId> eliminati)
+        /// <summary>Raises DocumentChanged; the program adds no elements, so none is reported added.</summary>
+        private void Cambiato(ICollection<ElementId> modificati, ICollection<ElementId> eliminati)
         {
             Documento.Modificati.Clear();
-            ControlledApp.OnChanged(new DocumentChangedEventArgs(Documento, aggiunti, modificati, eliminati));
+            ControlledApp.OnChanged(new DocumentChangedEventArgs(Documento, new ElementId[0], modificati, eliminati));
         }
 
         [STAThread]
