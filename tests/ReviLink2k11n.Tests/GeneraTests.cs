@@ -111,9 +111,9 @@ namespace ReviLink2k11n.Tests
             {
                 Assert.Equal("BtnExportQS: Failed " + Chiave + "\n", s.Esegui("click BtnExportQS"));
                 string file = CSCmdExportQS._strFileName;
+                string[] righe = Righe(file);
                 foreach (string uid in new[] { "W-1", "W-2" })
                 {
-                    string[] righe = Righe(file);
                     int i = System.Array.IndexOf(righe, uid);
                     Assert.Equal(((int)CSGlobals.TipoElemento.TEHOW).ToString(), righe[i - 1]);
                     // Parameters, then the element's four link lines, the type and its four link lines.
