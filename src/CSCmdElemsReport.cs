@@ -10,7 +10,7 @@ namespace ReviLink2k11n
     /// Implemented the command CSCmdElemsReport
     /// </summary>
     /// 
-    [Transaction(TransactionMode.Manual)]
+    [Transaction(TransactionMode.Automatic)]
     [Regeneration(RegenerationOption.Manual)]
     class CSCmdElemsReport : IExternalCommand, IExternalCommandAvailability
     {

@@ -9,7 +9,7 @@ namespace ReviLink2k11n
     /// Implemented the command CSCmdGenera
     /// </summary>
     /// 
-    [Transaction(TransactionMode.Manual)]
+    [Transaction(TransactionMode.Automatic)]
     [Regeneration(RegenerationOption.Manual)]
     class CSCmdGenera : IExternalCommand, IExternalCommandAvailability
     {

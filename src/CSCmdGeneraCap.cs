@@ -27,7 +27,7 @@ namespace ReviLink2k11n
     /// Implemented the command CSCmdGeneraCap
     /// </summary>
     /// 
-    [Transaction(TransactionMode.Manual)]
+    [Transaction(TransactionMode.Automatic)]
     [Regeneration(RegenerationOption.Manual)]
     class CSCmdGeneraCap : IExternalCommand, IExternalCommandAvailability
     {

@@ -19,7 +19,7 @@ namespace ReviLink2k11n
 	//tabulazione: 4 spazi per livello di nidificazione
 	//---------------------------------------------	
 	[Regeneration(RegenerationOption.Manual)]
-	[Transaction(TransactionMode.Manual)]
+	[Transaction(TransactionMode.Automatic)]
 	class CSCmdGeneraSic : IExternalCommand, IExternalCommandAvailability
 	{
 		/// <summary>

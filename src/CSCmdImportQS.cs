@@ -15,7 +15,7 @@ namespace ReviLink2k11n
     /// Implemented the command CSCmdImportQS
     /// </summary>
     /// 
-    [Transaction(TransactionMode.Manual)]
+    [Transaction(TransactionMode.Automatic)]
     [Regeneration(RegenerationOption.Manual)]
     class CSCmdImportQS : IExternalCommand, IExternalCommandAvailability
     {

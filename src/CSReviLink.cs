@@ -119,8 +119,8 @@ namespace ReviLink2k11n
 		}
 		public void RevilinkIdlingEvent(object sender, IdlingEventArgs e)
 		{
-			// Work is done only when the sender is the Revit application.
-			if (sender is Autodesk.Revit.ApplicationServices.Application)
+			// Work is done only when the sender is the Revit UI application, which raises Idling.
+			if (sender is UIApplication)
 			{
 
 				try
@@ -319,7 +319,7 @@ namespace ReviLink2k11n
         }
 
 		internal CSCache _Cache = new CSCache();
-		private Dictionary<string, string> _ClosingDocs = new Dictionary<string, string>();
+		private Dictionary<int, string> _ClosingDocs = new Dictionary<int, string>();
  		/// <summary>
  		/// This is static so the ImagesDir initializer can use it. The same path is given to every
  		/// PushButtonData as the assembly holding the commands.

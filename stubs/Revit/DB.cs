@@ -58,7 +58,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameter { ELEM_FAMILY_PARAM = -1002002 }
     public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum ParameterType { Invalid, Text, Integer, Number, Length, Area, Volume, URL, Material, YesNo, Currency }
+    public enum ParameterType { Invalid, Text, Integer, Number, Length, Area, Volume, URL, Material, YesNo, Currency, Angle }
 
     public class Definition
     {
@@ -86,6 +86,8 @@ namespace Autodesk.Revit.DB
         /// <summary>Changes a text value and records its element as modified in the document.</summary>
         public bool Set(string value)
         {
+            if (Owner != null && Owner.Document != null)
+                Owner.Document.Modificabile();
             if (StorageType != StorageType.String)
                 return false;
             Value = value;
@@ -172,6 +174,7 @@ namespace Autodesk.Revit.DB
         public Structure.StructuralType StructuralType { get; set; }
     }
     public class Group : Element { public ElementSet Members { get; internal set; } }
+    public class GroupType : Element { }
 
     public class VolumeCalculationOptions { public bool VolumeComputationEnable { get; set; } }
     public class VolumeCalculationSetting { public VolumeCalculationOptions VolumeCalculationOptions { get; set; } = new VolumeCalculationOptions(); }
@@ -189,6 +192,8 @@ namespace Autodesk.Revit.DB
         public Settings Settings { get; } = new Settings();
         public int RegenerateCount { get; private set; }
         public int AutoJoinCount { get; private set; }
+        /// <summary>True only while the host runs a command in an automatic transaction.</summary>
+        public bool IsModifiable { get; internal set; }
 
         public Element get_Element(ElementId id) { return Elementi.FirstOrDefault(e => e.Id == id); }
         public Element get_Element(string uniqueId) { return Elementi.FirstOrDefault(e => e.UniqueId == uniqueId); }
@@ -196,8 +201,14 @@ namespace Autodesk.Revit.DB
         {
             get { PhaseArray fasi = new PhaseArray(); foreach (Phase f in Elementi.OfType<Phase>()) fasi.Insert(f); return fasi; }
         }
-        public void Regenerate() { RegenerateCount++; }
-        public void AutoJoinElements() { AutoJoinCount++; }
+        public void Regenerate() { Modificabile(); RegenerateCount++; }
+        public void AutoJoinElements() { Modificabile(); AutoJoinCount++; }
+        /// <summary>The model changes only inside a transaction, as in the host.</summary>
+        internal void Modificabile()
+        {
+            if (!IsModifiable)
+                throw new InvalidOperationException("Modifica del documento fuori da una transazione");
+        }
     }
 
     public abstract class ElementFilter { internal abstract bool Passa(Element e); }
@@ -238,14 +249,14 @@ namespace Autodesk.Revit.DB.Events
     }
     public class DocumentClosingEventArgs : EventArgs
     {
-        internal DocumentClosingEventArgs(Document doc, string id) { Document = doc; DocumentId = id; }
+        internal DocumentClosingEventArgs(Document doc, int id) { Document = doc; DocumentId = id; }
         public Document Document { get; private set; }
-        public string DocumentId { get; private set; }
+        public int DocumentId { get; private set; }
     }
     public class DocumentClosedEventArgs : EventArgs
     {
-        internal DocumentClosedEventArgs(string id) { DocumentId = id; }
-        public string DocumentId { get; private set; }
+        internal DocumentClosedEventArgs(int id) { DocumentId = id; }
+        public int DocumentId { get; private set; }
     }
     public class DocumentChangedEventArgs : EventArgs
     {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml;
 using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
@@ -103,7 +104,7 @@ namespace RevitHost
                         Cambiato(new ElementId[0], new[] { eliminato.Id });
                         break;
                     case "idle":
-                        UIApp.OnIdling(App);
+                        UIApp.OnIdling(UIApplication);
                         _uscita.WriteLine("Importo totale: {0}", BoxTotale().Value);
                         break;
                     case "enter":
@@ -114,9 +115,10 @@ namespace RevitHost
                             _uscita.WriteLine("{0} = {1}", p.Definition.Name, p.AsValueString());
                         break;
                     case "close":
-                        ControlledApp.OnClosing(new DocumentClosingEventArgs(Documento, Documento.PathName));
+                        ControlledApp.OnClosing(new DocumentClosingEventArgs(Documento, Documento.GetHashCode()));
                         App.Documents.Lista.Remove(Documento);
-                        ControlledApp.OnClosed(new DocumentClosedEventArgs(Documento.PathName));
+                        UIApplication.ActiveUIDocument = null;
+                        ControlledApp.OnClosed(new DocumentClosedEventArgs(Documento.GetHashCode()));
                         break;
                     default:
                         _uscita.WriteLine("comando sconosciuto: {0}", parti[0]);
@@ -155,9 +157,10 @@ namespace RevitHost
             }
             Assembly assembly = Assembly.LoadFrom(pb.AssemblyName);
             CategorySet categorie = new CategorySet();
-            foreach (Element e in UIApplication.ActiveUIDocument.Selection.Elements)
-                if (e.Category != null)
-                    categorie.Insert(e.Category);
+            if (UIApplication.ActiveUIDocument != null)
+                foreach (Element e in UIApplication.ActiveUIDocument.Selection.Elements)
+                    if (e.Category != null)
+                        categorie.Insert(e.Category);
             if (!string.IsNullOrEmpty(pb.AvailabilityClassName))
             {
                 IExternalCommandAvailability disp = (IExternalCommandAvailability)assembly.CreateInstance(pb.AvailabilityClassName);
@@ -169,7 +172,18 @@ namespace RevitHost
             }
             IExternalCommand cmd = (IExternalCommand)assembly.CreateInstance(pb.ClassName);
             string messaggio = "";
-            Result res = cmd.Execute(new ExternalCommandData(UIApplication), ref messaggio, new ElementSet());
+            // Like the host, a command in automatic transaction mode may change the model while it runs.
+            TransactionAttribute transazione = (TransactionAttribute)Attribute.GetCustomAttribute(cmd.GetType(), typeof(TransactionAttribute));
+            Documento.IsModifiable = transazione != null && transazione.Mode == TransactionMode.Automatic;
+            Result res;
+            try
+            {
+                res = cmd.Execute(new ExternalCommandData(UIApplication), ref messaggio, new ElementSet());
+            }
+            finally
+            {
+                Documento.IsModifiable = false;
+            }
             _uscita.WriteLine("{0}: {1} {2}", nome, res, messaggio);
             // Like the host when a command's transaction ends.
             if (Documento.Modificati.Count > 0)
