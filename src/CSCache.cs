@@ -408,7 +408,7 @@ namespace ReviLink2k11n
                             //  Ottiene il tipo del raggruppamento
                             if (Elem.GetTypeId() != null && Elem.GetTypeId() != ElementId.InvalidElementId)
                             {
-                                Group grTData = (Group)doc.get_Element(Elem.GetTypeId());
+                                Element grTData = doc.get_Element(Elem.GetTypeId());
                                 strNomeFamiglia = CSGlobals.GetFamilyName(grTData);
                                 if (grTData != null && grTData.Parameters != null && grTData.Parameters.Size > 0)
                                 {

@@ -197,9 +197,9 @@ namespace ReviLink2k11n
         }
 
         /// <summary>
-        /// Opens the named subkey, creating it if it does not exist. A created key is always
-        /// writable, whatever bToWrite says. The method returns null when the parent is null or the
-        /// name is empty. strKey must not be null.
+        /// Opens the named subkey; opened for writing, it is created if it does not exist. A
+        /// created key is always writable. The method returns null when the parent is null, the
+        /// name is empty, or the key is missing and only to be read. strKey must not be null.
         /// </summary>
         private static Microsoft.Win32.RegistryKey OpenOrCreateRegKey(Microsoft.Win32.RegistryKey Parent, string strKey, bool bToWrite)
         {
@@ -207,7 +207,7 @@ namespace ReviLink2k11n
             if (Parent != null && strKey.Length > 0)
             {
                 Child = Parent.OpenSubKey(strKey, bToWrite);
-                if (Child == null)
+                if (Child == null && bToWrite)
                 {
                     Child = Parent.CreateSubKey(strKey);
                 }
@@ -229,20 +229,19 @@ namespace ReviLink2k11n
             strCosto = "Costo";
             try
             {
-                // The Software key is opened for writing under LocalMachine, and the subkeys may
-                // be created on the way. Without enough rights this throws, the dialog is shown,
-                // and the defaults stay in place.
-                using (Microsoft.Win32.RegistryKey sk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", true))
+                // The keys under LocalMachine are only opened for reading, so no rights beyond
+                // a user's are needed; a missing key is not created and leaves the defaults.
+                using (Microsoft.Win32.RegistryKey sk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", false))
                 {
                     if (sk != null)
                     {
-                        Microsoft.Win32.RegistryKey sk1 = OpenOrCreateRegKey(sk, @"Fentetor Corp", true);
+                        using (Microsoft.Win32.RegistryKey sk1 = OpenOrCreateRegKey(sk, @"Fentetor Corp", false))
                         if (sk1 != null)
                         {
-                            Microsoft.Win32.RegistryKey sk2 = OpenOrCreateRegKey(sk1, @"ReviLink", true);
+                            using (Microsoft.Win32.RegistryKey sk2 = OpenOrCreateRegKey(sk1, @"ReviLink", false))
                             if (sk2 != null)
                             {
-                                Microsoft.Win32.RegistryKey sk3 = OpenOrCreateRegKey(sk2, @"Opzioni", true);
+                                using (Microsoft.Win32.RegistryKey sk3 = OpenOrCreateRegKey(sk2, @"Opzioni", false))
                                 if (sk3 != null)
                                 {
                                     // A value is copied only when it exists. An absent value
@@ -287,13 +286,13 @@ namespace ReviLink2k11n
                 {
                     if (sk != null)
                     {
-                        Microsoft.Win32.RegistryKey sk1 = OpenOrCreateRegKey(sk, @"Fentetor Corp", true);
+                        using (Microsoft.Win32.RegistryKey sk1 = OpenOrCreateRegKey(sk, @"Fentetor Corp", true))
                         if (sk1 != null)
                         {
-                            Microsoft.Win32.RegistryKey sk2 = OpenOrCreateRegKey(sk1, @"ReviLink", true);
+                            using (Microsoft.Win32.RegistryKey sk2 = OpenOrCreateRegKey(sk1, @"ReviLink", true))
                             if (sk2 != null)
                             {
-                                Microsoft.Win32.RegistryKey sk3 = OpenOrCreateRegKey(sk2, @"Opzioni", true);
+                                using (Microsoft.Win32.RegistryKey sk3 = OpenOrCreateRegKey(sk2, @"Opzioni", true))
                                 if (sk3 != null)
                                 {
                                     // Each value is stored as a registry string. A null argument

@@ -374,7 +374,10 @@ namespace ReviLink2k11n
 									}
 									break;
 								case 8:	// FORMATO QUANTITA
-									strFmtQta = strParmArt;
+									if (strParmArt != " ")	// si tratta di un carattere spazio, stringa nulla
+									{
+										strFmtQta = strParmArt;
+									}
 									break;
 							}
 							i++;

@@ -114,7 +114,7 @@ namespace ReviLink2k11n
             foreach (ReviLinkArticoloInfo artInfo in _ListArts)
             {
                 int nNewIdArt = ChangedArts.GetNewIdArt(artInfo.nTipoDb, artInfo.nIdArticolo);
-                // Not found gives -1; a mapped new id of 0 or less also leaves the article
+                // Not found, or mapped only to 0 or less, gives -1 and leaves the article
                 // unchanged.
                 if (nNewIdArt > 0)
                 {
@@ -174,13 +174,13 @@ namespace ReviLink2k11n
         }
 
         /// <summary>
-        /// Linear search that returns the first match, or -1 when there is no mapping.
+        /// Linear search that returns the first positive mapping, or -1 when there is none.
         /// </summary>
         public int GetNewIdArt(int nOTipoDb, int nOIdArt)
         {
             foreach (ReviLinkChangedArt artInfo in _ListArts)
             {
-                if (artInfo.nOldTipoDb == nOTipoDb && artInfo.nOldIdArt == nOIdArt)
+                if (artInfo.nOldTipoDb == nOTipoDb && artInfo.nOldIdArt == nOIdArt && artInfo.nNewIdArt > 0)
                 {
                     return artInfo.nNewIdArt;
                 }

@@ -301,7 +301,7 @@ namespace ReviLink2k11n
             dataGridElementi.Columns[3].DisplayIndex = 3;
             dataGridElementi.Columns[4].DisplayIndex = 4;
             dataGridElementi.Columns[5].DisplayIndex = 5;
-            dataGridElementi.Columns[5].DisplayIndex = 6;
+            dataGridElementi.Columns[6].DisplayIndex = 6;
         }
 
 

@@ -482,7 +482,8 @@ namespace ReviLink2k11n
                      }
                      break;
                   default:
-                     RPI = new RevitPropInfo(NomePrm, prmToMosInfo.AsValueString());
+                     ValPrm = prmToMosInfo.AsValueString();
+                     RPI = new RevitPropInfo(NomePrm, ValPrm);
                      break;
                }
                // aggiunge al nodo radice il parametro con il suo valore
@@ -785,8 +786,8 @@ namespace ReviLink2k11n
                   Family cFam = (cFamSyb != null) ? cFamSyb.Family : null;
                   // Family and type nodes both carry their own parameters.
                   AppendFamigliaTipoNode(ref NodesToTest, "Famiglia:",
-                  cFam.Name ?? "", (cFam != null) ? cFam.Parameters.ForwardIterator() : null,
-                  cFamSyb.Name ?? "", (cFamSyb != null) ? cFamSyb.Parameters.ForwardIterator() : null);
+                  (cFam != null) ? cFam.Name : "", (cFam != null) ? cFam.Parameters.ForwardIterator() : null,
+                  (cFamSyb != null) ? cFamSyb.Name : "", (cFamSyb != null) ? cFamSyb.Parameters.ForwardIterator() : null);
                   break;
                case CSGlobals.TipoElemento.TEIFIM:
                   ElementId IFM_sid = Elem.GetTypeId();
@@ -799,8 +800,8 @@ namespace ReviLink2k11n
                      // aggiorna la famiglia corrente
                      Family IFM_Fam = (IFM_FSyb != null) ? IFM_FSyb.Family : null;
                      AppendFamigliaTipoNode(ref NodesToTest, "Famiglia:",
-                     IFM_Fam.Name ?? "", (IFM_Fam != null) ? IFM_Fam.Parameters.ForwardIterator() : null,
-                     IFM_FSyb.Name, (IFM_FSyb != null) ? IFM_FSyb.Parameters.ForwardIterator() : null);
+                     (IFM_Fam != null) ? IFM_Fam.Name : "", (IFM_Fam != null) ? IFM_Fam.Parameters.ForwardIterator() : null,
+                     (IFM_FSyb != null) ? IFM_FSyb.Name : "", (IFM_FSyb != null) ? IFM_FSyb.Parameters.ForwardIterator() : null);
                   }
                   break;
                default:

@@ -37,6 +37,17 @@ namespace ReviLink2k11n.Tests
         }
 
         [Fact]
+        public void Un_gruppo_entra_nella_cache_con_gli_articoli_del_suo_tipo()
+        {
+            using (Sessione s = new Sessione(Sessione.Modello +
+                "GroupType; GT-1; Gruppo muri; Descrizione:Text:String=" + Sessione.Articolo + "\n" +
+                "Group; G-1; Gruppo 1; Type=GT-1; Members=W-1,W-2\n"))
+            {
+                Assert.Equal(15, s.Cache.Elementi["G-1"]._InfosT._ArtList.Single().nIdArticolo);
+            }
+        }
+
+        [Fact]
         public void Idle_mostra_la_somma_degli_importi_del_server()
         {
             using (Sessione s = new Sessione())

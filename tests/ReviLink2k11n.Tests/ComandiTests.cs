@@ -56,7 +56,7 @@ namespace ReviLink2k11n.Tests
         [Fact]
         public void Copia_elenca_la_selezione_e_copia_un_valore_numerico()
         {
-            using (Sessione s = new Sessione())
+            using (Sessione s = new Sessione(Sessione.Modello.Replace("Muro nord;", "Muro nord; Inclinazione:Angle:Double=0.5;")))
             {
                 string[] nodi = null;
                 IDataObject copiato = null;
@@ -74,6 +74,8 @@ namespace ReviLink2k11n.Tests
                 Assert.Contains("Elementi selezionati: 1", nodi);
                 Assert.Contains(elemento, nodi);
                 Assert.Contains(elemento + @"\Larghezza: " + (0.984 * 0.3048), nodi);
+                // A kind with no case of its own is shown with its value text.
+                Assert.Contains(elemento + @"\Inclinazione : " + 0.5, nodi);
                 Assert.Contains(elemento + @"\Materiale Laterizio\Area:" + (107.639 * 0.09290304), nodi);
                 string area = (107.639 * 0.09290304).ToString();
                 Assert.Equal(area, copiato.GetData(DataFormats.Text));

@@ -189,10 +189,12 @@ namespace ReviLink2k11n.Tests
             mappa.AddArtInfo(1, 16, 40);
             mappa.AddArtInfo(1, 16, 41);
             mappa.AddArtInfo(0, 15, 0);
+            // A positive mapping added after a non-positive one is the one used.
+            mappa.AddArtInfo(0, 15, 42);
             Assert.Equal(40, mappa.GetNewIdArt(1, 16));
             Assert.Equal(-1, mappa.GetNewIdArt(0, 99));
             Assert.True(lista.ChangeArtsFrom(ref mappa));
-            Assert.Equal("§1|0|15|\"A\"*2|0.00§1|0|40||", lista.ToString());
+            Assert.Equal("§1|0|42|\"A\"*2|0.00§1|0|40||", lista.ToString());
         }
     }
 }
