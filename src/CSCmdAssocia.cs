@@ -499,9 +499,10 @@ namespace ReviLink2k11n
                             }
                             catch (Exception e)
                             {
-                                // If the server call throws, nErrorFP stays 0, so nothing is read
-                                // back and the command still goes on as if it had succeeded.
+                                // If the server call throws, nothing is read back and the command
+                                // fails with its message.
                                 System.Diagnostics.Trace.Assert(false, e.Message);
+                                throw;
                             }
 
                             // Only code 1 means the server rewrote the file with type ids to
@@ -657,9 +658,11 @@ namespace ReviLink2k11n
 
         public bool IsCommandAvailable(UIApplication applicationData,Autodesk.Revit.DB.CategorySet selectedCategories)
         {
+            // The command is enabled only when a document is open and at least one element is selected.
+            if (applicationData.ActiveUIDocument == null)
+                return false;
             Autodesk.Revit.UI.Selection.Selection selectedElements = applicationData.ActiveUIDocument.Selection;
 
-            // The command is enabled only when at least one element is selected.
             return (selectedElements.Elements.Size >= 1);
         }
     }

@@ -63,9 +63,11 @@ namespace ReviLink2k11n
 
         public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
         {
+            // The button is enabled only with an open document and a selection, and Execute checks
+            // again so it fails with a message.
+            if (applicationData.ActiveUIDocument == null)
+                return false;
             Autodesk.Revit.UI.Selection.Selection eSel = applicationData.ActiveUIDocument.Selection;
-            // The button is enabled only with a selection, and Execute checks again so it fails
-            // with a message.
             return eSel.Elements.Size >= 1;
         }
     }

@@ -135,8 +135,8 @@ namespace ReviLink2k11n
                                 // Elabora i controlli geometrici
                                 if (fOk)
                                 {
-                                    // errCode starts at 0, so a server call that throws ends in
-                                    // the no-error branch.
+                                    // A server call that throws fails the command with its
+                                    // message.
                                     uint errCode = 0;
                                     try
                                     {
@@ -145,9 +145,10 @@ namespace ReviLink2k11n
                                     catch (Exception ex)
                                     {
                                         Trace.Assert(false, ex.Message);
+                                        throw;
                                     }
-                                    // Only code 3 fails the command; codes 1, 2 and any other
-                                    // value leave the result Succeeded.
+                                    // Codes 1, 2 and 3 fail the command; 0 and any other value
+                                    // leave the result Succeeded.
                                     switch (errCode)
                                     {
                                         case 0:  // Nessun errore
@@ -157,11 +158,15 @@ namespace ReviLink2k11n
 
                                         case 1:  // Errore in apertura file
                                             {
+                                                message = "Errore in apertura file";
+                                                res = Autodesk.Revit.UI.Result.Failed;
                                                 break;
                                             }
 
                                         case 2:  // Errore in parsing file
                                             {
+                                                message = "Errore in parsing file";
+                                                res = Autodesk.Revit.UI.Result.Failed;
                                                 break;
                                             }
 

@@ -77,9 +77,10 @@ namespace ReviLink2k11n
                                 if (kvp.Value != null && kvp.Value.HasArticoli)
                                 {
 
-                                    // A failing element is skipped after the assert, but lines
-                                    // already written for it stay in the file, so a partial record
-                                    // can reach the server.
+                                    // A failing element is skipped after the assert, and the lines
+                                    // already written for it are cut from the file, so no partial
+                                    // record reaches the server.
+                                    long lInizioRecord = -1;
                                     try
                                     {
 
@@ -106,6 +107,8 @@ namespace ReviLink2k11n
                                             }
 
                                             //salvo tutto
+                                            sw.Flush();
+                                            lInizioRecord = sw.BaseStream.Position;
                                             sw.WriteLine("1");
                                             // Record layout, one value per line: "1", element
                                             // UniqueId, name, family name, categories, level or
@@ -236,6 +239,11 @@ namespace ReviLink2k11n
                                         // Trace.Assert shows a dialog in debug runs, then the loop
                                         // goes on with the next element.
                                         System.Diagnostics.Trace.Assert(false, e.Message);
+                                        if (lInizioRecord >= 0)
+                                        {
+                                            sw.Flush();
+                                            sw.BaseStream.SetLength(lInizioRecord);
+                                        }
                                     }
                                 }
                             }
@@ -249,8 +257,7 @@ namespace ReviLink2k11n
                             //passo il file al server solo se contiene elementi
                             if (!bLevCatSaved)
                             {
-                                // If the server call throws, uResult stays 0 and the result is
-                                // handled as "nothing changed".
+                                // If the server call throws, the command fails with its message.
                                 uint uResult = 0;
                                 try
                                 {
@@ -259,6 +266,7 @@ namespace ReviLink2k11n
                                 catch (Exception e)
                                 {
                                     System.Diagnostics.Trace.Assert(false, e.Message);
+                                    throw;
                                 }
 
                                 // Codes 0, 1 and 3 are the only ones handled; any other value

@@ -107,10 +107,11 @@ namespace ReviLink2k11n
                                 catch (Exception ex)
                                 {
                                     Trace.Assert(false, ex.Message);
+                                    throw;
                                 }
                                 // Codes 0 to 2 leave the result as Succeeded; 3 means the licence
                                 // or hardware key is missing. Other codes are ignored. If the call
-                                // throws, retval stays 0.
+                                // throws, the command fails with its message.
                                 switch (retval)
                                 {
                                     case 0:

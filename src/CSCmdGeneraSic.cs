@@ -73,9 +73,10 @@ namespace ReviLink2k11n
 								{
 									if (CppElem.Value != null && CppElem.Value.HasSicurezza == true)
 									{
-										// A failure inside one element only asserts and moves on,
-										// but any lines already written for that element stay in
-										// the file, so the record can be left short.
+										// A failure inside one element only asserts and moves on;
+										// the lines already written for that element are cut from
+										// the file, so no record is left short.
+										long lInizioRecord = -1;
 										try
 										{
 											Element Elm = CSGlobals.ActiveDocument.get_Element(CppElem.Value._UniqueId);
@@ -88,6 +89,8 @@ namespace ReviLink2k11n
 													aMosFaseInfos.SerializeTo(sw);
 												}
 												
+												sw.Flush();
+												lInizioRecord = sw.BaseStream.Position;
 												sw.WriteLine("1");
 
 												sw.WriteLine(Elm.UniqueId);
@@ -174,6 +177,11 @@ namespace ReviLink2k11n
 										catch (Exception ex)
 										{
 											System.Diagnostics.Trace.Assert(false, ex.Message);
+											if (lInizioRecord >= 0)
+											{
+												sw.Flush();
+												sw.BaseStream.SetLength(lInizioRecord);
+											}
 										}
 									}
 								}
@@ -194,6 +202,7 @@ namespace ReviLink2k11n
 									catch (Exception ex)
 									{
 										System.Diagnostics.Trace.Assert(false, ex.Message);
+										throw;
 									}
 									// 0 keeps the earlier Succeeded, 1 sets Succeeded, 2 and 3
 									// fail with the serial and hardware protection message,

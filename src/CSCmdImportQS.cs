@@ -50,13 +50,14 @@ namespace ReviLink2k11n
                         uint nReturn = 0;
                         try
                         {
-                            // nReturn stays 0 if the call throws, so the file is then read as if
-                            // the server had succeeded.
+                            // If the call throws, the command fails with its message and the file
+                            // is not read.
                             CSGlobals.RL._ReviServer.ImportQS(_strFileName, ref nReturn);
                         }
                         catch (Exception ex)
                         {
                             Trace.Assert(false, ex.Message);
+                            throw;
                         }
                         switch (nReturn)
                     {
@@ -65,6 +66,7 @@ namespace ReviLink2k11n
                             using (StreamReader sr = new StreamReader(_strFileName, System.Text.Encoding.Default))
                             {
                                 bool fRebuildCacheQs = false;
+                                Dictionary<string, bool> duplicatesCtrl = new Dictionary<string, bool>();
                                 while (!sr.EndOfStream)
                                 {
                                     string str = sr.ReadLine();
@@ -94,7 +96,6 @@ namespace ReviLink2k11n
                                         string fmlRevitElem = str;
                                         str = sr.ReadLine();
                                         string qsStringTobe = str;
-                                        Dictionary<string, bool> duplicatesCtrl = new Dictionary<string, bool>();
 
                                         // Ricerca nella mappa di corrispondenze l'elemento
                                         // revit da aggiornare.
@@ -122,7 +123,8 @@ namespace ReviLink2k11n
                                             {
                                                 // Fallback when the id finds nothing or finds an
                                                 // element of another type: scan every element in the
-                                                // document.
+                                                // document; with no match nothing is updated.
+                                                curRevitElem = null;
                                                 FilteredElementCollector filteredElements = new FilteredElementCollector(CSGlobals.ActiveDocument);
                                                 ICollection<ElementId> exclusionList = new List<ElementId>();
                                                 exclusionList.Add(new ElementId(-999999999));
@@ -196,13 +198,16 @@ namespace ReviLink2k11n
                             }
 
                         case 1: // Errore in apertura file
+                            message = "Errore in apertura file";
+                            res = Autodesk.Revit.UI.Result.Failed;
                             break;
 
                         case 2: // Errore in parsing file
+                            message = "Errore in parsing file";
+                            res = Autodesk.Revit.UI.Result.Failed;
                             break;
                         
-                        // Only code 3 fails; codes 1 and 2 leave Succeeded without reading the
-                        // file.
+                        // Codes 1, 2 and 3 fail without reading the file.
                         case 3: // Funzionalità non abilitata
                             message = "Questa operazione richiede seriale d'abilitazione e protezione hardware";
                             res = Autodesk.Revit.UI.Result.Failed;

@@ -20,7 +20,8 @@ namespace ReviLink2k11n
                 CSGlobals.UIRevitApp = commandData.Application;
                 CSGlobals.RevitApp = CSGlobals.UIRevitApp.Application;
                 CSGlobals.UIRevitDoc = commandData.Application.ActiveUIDocument;
-                CSGlobals.RevitSel = CSGlobals.UIRevitDoc.Selection;
+                // With no project open there is no UI document and no selection.
+                CSGlobals.RevitSel = (CSGlobals.UIRevitDoc != null) ? CSGlobals.UIRevitDoc.Selection : null;
                 ConfigurationDlg SelectionDlg = new ConfigurationDlg();
                 if (SelectionDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {

@@ -187,6 +187,10 @@ namespace ReviLink2k11n.Tests
                     string fam = "", elem = "", costo = "";
                     CSGlobals.GetConfigParam(ref fam, ref elem, ref costo);
                     Assert.Equal("Collegamento", fam);
+
+                    // With no project open the options are still offered.
+                    s.AllApertura<ConfigurationDlg>(dlg => Sessione.Campo<Button>(dlg, "btnAnnulla").PerformClick());
+                    Assert.Equal("BtnConfigurazione: Succeeded \n", s.Esegui("close", "click BtnConfigurazione"));
                 }
                 finally
                 {

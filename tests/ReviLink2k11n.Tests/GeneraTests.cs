@@ -92,6 +92,35 @@ namespace ReviLink2k11n.Tests
         }
 
         [Fact]
+        public void Un_elemento_che_non_si_legge_non_lascia_un_record_a_meta()
+        {
+            using (Sessione s = new Sessione(Modello))
+            {
+                // Reading W-1's name fails once its first lines are written.
+                s.Doc.get_Element("W-1").Name = null;
+                s.Esegui("click BtnGeneraCmpCnt", "click BtnGeneraSic");
+                foreach (string file in new[] { CSCmdGeneraCmpCnt._strFileName, CSCmdGeneraSic._strFileName })
+                {
+                    string[] righe = Righe(file);
+                    Assert.Equal(new[] { "1", "W-2", "Muro sud" }, righe.Skip(10).Take(3));
+                    Assert.DoesNotContain("W-1", righe);
+                }
+            }
+        }
+
+        [Fact]
+        public void Senza_server_i_comandi_falliscono_e_non_leggono_il_file()
+        {
+            using (Sessione s = new Sessione(Modello))
+            {
+                CSGlobals.RL._ReviServer = null;
+                string[] righe = s.Esegui("click BtnGeneraSic", "click BtnImportQS").Split('\n');
+                Assert.StartsWith("BtnGeneraSic: Failed ", righe[0]);
+                Assert.StartsWith("BtnImportQS: Failed ", righe[1]);
+            }
+        }
+
+        [Fact]
         public void Senza_elementi_collegati_nessuno_chiama_il_server()
         {
             using (Sessione s = new Sessione(Scollegato))
